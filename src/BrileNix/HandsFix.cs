@@ -11,7 +11,6 @@ using System.Collections;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
-using RimWorld;
 using UnityEngine;
 using Verse;
 
