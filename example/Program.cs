@@ -48,13 +48,13 @@ namespace Example
             var pawn = new Pawn();
             var mainHandWeapon = new Thing();
             var offHandWeapon = new Thing();
-            var mainHandLocation = new Vector3(0.2f, 0.5f, 0.1f);
-            var offHandLocation = new Vector3(-0.2f, 0.4f, 0.1f);
-            ShowMeYourHandsMain.weaponLocations[mainHandWeapon] = Tuple.Create(mainHandLocation, 30f);
-            ShowMeYourHandsMain.weaponLocations[offHandWeapon] = Tuple.Create(offHandLocation, -15f);
+            var mainHand = Tuple.Create(new Vector3(0.2f, 0.5f, 0.1f), 30f);
+            var offHand = Tuple.Create(new Vector3(-0.2f, 0.4f, 0.1f), -15f);
+            ShowMeYourHandsMain.weaponLocations[mainHandWeapon] = mainHand;
+            ShowMeYourHandsMain.weaponLocations[offHandWeapon] = offHand;
             var drawer = new HandDrawer { ItemHeldLocation = new Vector3(0.3f, 0.6f, 0f) };
-            Console.WriteLine($"Stored: main hand {mainHandLocation}, angle 30; off hand {offHandLocation}, angle -15; "
-                + $"item {drawer.ItemHeldLocation}");
+            Console.WriteLine($"Stored: main hand {mainHand.Item1}, angle {mainHand.Item2}; "
+                + $"off hand {offHand.Item1}, angle {offHand.Item2}; item {drawer.ItemHeldLocation}");
 
             drawer.DrawHandsOnWeapon(mainHandWeapon, 30f, pawn, offHandWeapon, false, true);
             drawer.DrawHandsOnItem(pawn);
