@@ -113,21 +113,21 @@ namespace BrileNix
                         // Item1 and Item2 are read by name, and the casts below throw if they are
                         // not Vector3 and float; the catch then logs it.
                         Type tupleType = currentTuple.GetType();
-                        PropertyInfo v1Prop = tupleType.GetProperty("Item1");
+                        PropertyInfo locationProp = tupleType.GetProperty("Item1");
                         PropertyInfo angleProp = tupleType.GetProperty("Item2");
 
-                        if (v1Prop != null && angleProp != null)
+                        if (locationProp != null && angleProp != null)
                         {
-                            Vector3 v1 = (Vector3)v1Prop.GetValue(currentTuple);
+                            Vector3 location = (Vector3)locationProp.GetValue(currentTuple);
                             float angle = (float)angleProp.GetValue(currentTuple);
 
                             // Apply vertical lift
-                            v1.y += 0.035f;
+                            location.y += 0.035f;
 
                             // Tuples are immutable, so a new one is built and stored under the
                             // same key, e.g. (0, 0.5, 0), 30 becomes (0, 0.535, 0), 30.
                             Type genericTupleType = typeof(Tuple<Vector3, float>);
-                            object newTuple = Activator.CreateInstance(genericTupleType, v1, angle);
+                            object newTuple = Activator.CreateInstance(genericTupleType, location, angle);
                             dictionary[weapon] = newTuple;
                         }
                     }
