@@ -126,9 +126,7 @@ namespace BrileNix
 
                             // Tuples are immutable, so a new one is built and stored under the
                             // same key, e.g. (0, 0.5, 0), 30 becomes (0, 0.535, 0), 30.
-                            Type genericTupleType = typeof(Tuple<Vector3, float>);
-                            object newTuple = Activator.CreateInstance(genericTupleType, location, angle);
-                            dictionary[weapon] = newTuple;
+                            dictionary[weapon] = new Tuple<Vector3, float>(location, angle);
                         }
                     }
                 }
